@@ -2,7 +2,6 @@ namespace KNmZenvetiaBD.ServiceReference {
     using System;
     
     
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ServiceModel.ServiceContractAttribute(Namespace="http://kactus", ConfigurationName="ServiceReference.IKNmZenvetiaWCF", SessionMode=System.ServiceModel.SessionMode.Required)]
     public interface IKNmZenvetiaWCF {
@@ -20,6 +19,7 @@ namespace KNmZenvetiaBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmZenvetiaWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmZenvetiaWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmZenvetiaWCF/AS_GetParams", ReplyAction="http://kactus/IKNmZenvetiaWCF/AS_GetParamsResponse")]
