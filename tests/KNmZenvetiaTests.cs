@@ -30,8 +30,7 @@ namespace Tests
 
         public void Dispose() => server.Stop();
 
-        int Login(string password = "clave") =>
-            component.ProgramLogin(new object[] { "admin", password }, out _, out _);
+        int Login() => component.ProgramLogin(new object[] { "admin", "clave" }, out _, out _);
 
         [Fact]
         public void LogIn()

@@ -46,8 +46,7 @@ namespace AppServer
         }
 
         public object AS_GetProviderNames() =>
-            Query("SELECT name FROM sqlite_master WHERE type = 'table' ORDER BY name", new object[0], -1)
-                .Select(row => ((object[])row)[0]).ToArray();
+            FirstColumn("SELECT name FROM sqlite_master WHERE type = 'table' ORDER BY name");
 
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
         {
@@ -127,8 +126,10 @@ namespace AppServer
                 throw new InvalidOperationException("Sesión no iniciada");
         }
 
-        object[] Columns(string table) =>
-            Query("SELECT name FROM pragma_table_info($1)", new object[] { table }, -1).Select(row => ((object[])row)[0]).ToArray();
+        object[] Columns(string table) => FirstColumn("SELECT name FROM pragma_table_info($1)", table);
+
+        object[] FirstColumn(string sql, params object[] values) =>
+            Query(sql, values, -1).Select(row => ((object[])row)[0]).ToArray();
 
         static string Quote(string name) => "\"" + name.Replace("\"", "\"\"") + "\"";
 

@@ -174,19 +174,19 @@ namespace AppServer
             {
                 MethodInfo method = Operations[action];
                 ParameterInfo[] parameters = method.GetParameters();
+                ParameterInfo[] sent = parameters.Where(p => !p.IsOut).ToArray();
                 var args = new object[parameters.Length];
                 using (XmlDictionaryReader reader = request.GetReaderAtBodyContents())
                 {
-                    if (reader.IsEmptyElement)
-                        reader.Read();
-                    else
+                    // An operation with no in or ref parameter sends an empty element.
+                    if (!reader.IsEmptyElement)
                     {
                         reader.ReadStartElement();
-                        foreach (ParameterInfo p in parameters.Where(p => !p.IsOut))
+                        foreach (ParameterInfo p in sent)
                             args[p.Position] = Serializer(p).ReadObject(reader);
                     }
                 }
-                Console.WriteLine($"{method.Name} {string.Join(" ", parameters.Where(p => !p.IsOut).Select(p => p.Name + "=" + Show(args[p.Position])))}");
+                Console.WriteLine($"{method.Name} {string.Join(" ", sent.Select(p => p.Name + "=" + Show(args[p.Position])))}");
 
                 object result;
                 try
