@@ -13,7 +13,7 @@ namespace KNmZenvetiaBD
         /// <summary>
         /// Must be called first; every other member uses the channel it creates.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string server, string service);
 
         //Autenticación a la BD
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);

@@ -34,8 +34,8 @@ namespace KNmZenvetiaBD
         /// Kept from Set_Appserver so InicializaServer can rebuild the channel with the same two
         /// arguments.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_server;
+        private string g_service;
 
         /// <summary>
         /// Shown in place of the exception text for timeouts and lost connections that are not
@@ -563,7 +563,7 @@ namespace KNmZenvetiaBD
         /// without an exception.
         /// </summary>
         private void InicializaServer() {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_service);
 
             // ProgramLogin here can recurse into nothing, but its own connection errors return 0
             // rather than throw, so a still-unreachable service surfaces on the retried call
@@ -583,12 +583,12 @@ namespace KNmZenvetiaBD
         /// Both values are stored so InicializaServer can rebuild the channel the same way; any
         /// previous channel is replaced without being closed.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string server, string service)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_server = server;
+            g_service = service;
 
-            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmZenvetiaWCF>(valueA, valueB).Channel;            
+            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmZenvetiaWCF>(server, service).Channel;            
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
