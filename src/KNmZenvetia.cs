@@ -106,12 +106,11 @@ namespace KNmZenvetiaBD
 
             // The service contract takes object[]; a single non-array value is wrapped, e.g. 5
             // becomes { 5 }.
-            if (Params is Object[] && (!(Params is DBNull)))
+            if (Params is object[])
                 arrValues = (object[])Params;
             else
             {
-                arrValues = new object[1];
-                arrValues[0] = Params;
+                arrValues = new object[] { Params };
             }
 
             object retConsulta;
@@ -162,8 +161,7 @@ namespace KNmZenvetiaBD
             else
             {
                 // DBNull is sent as { "" } because the contract needs an array.
-                arrValues = new object[1];
-                arrValues[0] = "";
+                arrValues = new object[] { "" };
             }
 
             try
@@ -345,8 +343,7 @@ namespace KNmZenvetiaBD
             // try.
             if (pDataIN is DBNull)
             {
-                data_in = new object[1];
-                data_in[0] = "";
+                data_in = new object[] { "" };
             }
             else
                 data_in = (object[])pDataIN; 
@@ -463,8 +460,7 @@ namespace KNmZenvetiaBD
             {
                 object[] data_in = (object[])pDataIN;
 
-                int retorno = com.GenerarRMT(data_in);
-                return retorno;
+                return com.GenerarRMT(data_in);
             }
             catch (FaultException ex)
             {
