@@ -73,8 +73,7 @@ namespace KNmZenvetiaBD
 
                 return retArreglo;
             }
-            catch
-                (TimeoutException)
+            catch (TimeoutException)
             {
                 InicializaServer();
 
@@ -90,8 +89,7 @@ namespace KNmZenvetiaBD
             }
         }
 
-        public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string
-    CommandText, ref object Params, ref object OwnerData)
+        public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
         {
             // The service gets an empty string instead of null command text.
             if (CommandText == null) 
